@@ -1,0 +1,31 @@
+namespace TVPlayer
+{
+    /// <summary>
+    /// Carries what the player run needs; only IdShow can change after construction.
+    /// </summary>
+    public class PlayInfo : SystemCommand
+	{
+		public PlayInfo(string path, string args, string url,int idshow)
+			: base(path, args)
+		{
+			Url = url;
+			IdShow = idshow;
+		}
+		public string Url { get; private set; }
+		public int IdShow { get; set; }
+	}
+
+	/// <summary>
+	/// Path and Args are fixed once built.
+	/// </summary>
+	public class SystemCommand
+	{
+		public SystemCommand(string path, string args)
+		{
+			Path = path;
+			Args = args;
+		}
+		public string Path { get; private set; }
+		public string Args { get; private set; }
+	}
+}
