@@ -1,0 +1,20 @@
+using System;
+using Xunit;
+
+namespace TVPlayer.Tests
+{
+    public class RegistryToolsTests
+    {
+        [Fact]
+        public void Settings_WrittenValueIsReadBackAndAnUnknownOneIsNull()
+        {
+            RegistryTools reg = new RegistryTools();
+            string value = Guid.NewGuid().ToString();
+
+            reg.Write("TestSetting", value);
+
+            Assert.Equal(value, reg.Read("TestSetting"));
+            Assert.Null(reg.Read("NeverWritten" + value));
+        }
+    }
+}
