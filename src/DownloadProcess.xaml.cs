@@ -34,7 +34,7 @@ namespace TVPlayer
                  
                 webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this._webClient_DownloadProgressChanged);
 
-                webClient.DownloadFileAsync(new Uri(@"http://stations.example/update/stationTV.xml"), System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "stationTV.xml");
+                webClient.DownloadFileAsync(new Uri(@"http://stations.example/update/stationTV.xml"), new RegistryTools().GetMyAppData() + "stationTV.xml");
             }
             catch (Exception exp)
             {

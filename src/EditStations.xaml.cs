@@ -158,6 +158,7 @@ namespace TVPlayer
                     ListStations("Cable/Web TV");
                     break;
                 case "general":
+                    ListStations("General");
                     break;
                 default:
                     ListStations("All");
