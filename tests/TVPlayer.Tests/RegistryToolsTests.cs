@@ -15,6 +15,10 @@ namespace TVPlayer.Tests
 
             Assert.Equal(value, reg.Read("TestSetting"));
             Assert.Null(reg.Read("NeverWritten" + value));
+
+            // SaveSettings writes the check box's bool, which LoadSettings reads back as text.
+            reg.Write("TestFlag", (bool?)false);
+            Assert.False(Convert.ToBoolean(reg.Read("TestFlag").ToString()));
         }
     }
 }
