@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Net;
+using System.IO;
 using System.Windows.Threading;
 using System.Xml.XPath;
 using TVPlayer;
@@ -34,7 +35,7 @@ namespace TVPlayer
                  
                 webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this._webClient_DownloadProgressChanged);
 
-                webClient.DownloadFileAsync(new Uri(@"http://stations.example/update/stationTV.xml"), new RegistryTools().GetMyAppData() + "stationTV.xml");
+                webClient.DownloadFileAsync(new Uri(@"http://stations.example/update/stationTV.xml"), new RegistryTools().GetMyAppData() + "stationTV.xml.part");
             }
             catch (Exception exp)
             {
@@ -49,6 +50,15 @@ namespace TVPlayer
 
 	    void _webClient_DownloadFileCompleted(object sender,System.ComponentModel.AsyncCompletedEventArgs e)
 	    {
+             // The list in use is replaced only by a complete download.
+             string list = new RegistryTools().GetMyAppData() + "stationTV.xml";
+             if (e.Error == null)
+             {
+                 File.Delete(list);
+                 File.Move(list + ".part", list);
+             }
+             else
+                 MessageBox.Show("Application cannot to connect to the server. Please try again later.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
              this.Close();
 	    }
 

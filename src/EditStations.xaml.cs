@@ -47,7 +47,7 @@ namespace TVPlayer
                 try
                 {
                     System.Text.Encoding enc = System.Text.Encoding.GetEncoding("iso-8859-1");
-                    string fileContents = new StreamReader(reg.GetMyAppData()+ "lang/" + language + ".xml", enc).ReadToEnd();
+                    string fileContents = File.ReadAllText(reg.GetMyAppData()+ "lang/" + language + ".xml", enc);
                     doc.LoadXml(fileContents);
                 }
                 catch (Exception) { }
@@ -322,6 +322,7 @@ namespace TVPlayer
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
+            if (listViewStations.SelectedIndex < 0) return;
             string name = string.Empty;  
             string category = string.Empty;   
             string url = string.Empty;

@@ -198,7 +198,7 @@ namespace TVPlayer
                 try
                 {
                     Encoding enc = System.Text.Encoding.GetEncoding("iso-8859-1");
-                    string xml1 = new StreamReader(reg.GetMyAppData() + "lang/" + language + ".xml", enc).ReadToEnd();
+                    string xml1 = File.ReadAllText(reg.GetMyAppData() + "lang/" + language + ".xml", enc);
                     xmlDoc.LoadXml(xml1);
                 }
                 catch (Exception) { };
@@ -405,6 +405,7 @@ namespace TVPlayer
         /// </summary>
         private void listViewStations_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            if (listViewStations.SelectedIndex < 0) return;
             GetStationInfo(_indexView[listViewStations.SelectedIndex]);
 
             if (_playRunner.Running) {
@@ -534,6 +535,7 @@ namespace TVPlayer
             string _urlStation = string.Empty;
             string _indexStation = string.Empty;
 
+            if (listViewStations.SelectedIndex < 0) return;
             _indexStation = _indexView[listViewStations.SelectedIndex];
 
             XmlDocument xmlDoc = new XmlDocument();

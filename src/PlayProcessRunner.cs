@@ -108,6 +108,8 @@ namespace TVPlayer
 		{
 			while (!_worker.CancellationPending)
 			{
+				// The previous pass's exited process is released before it is replaced.
+				if (_process != null) _process.Close();
 				StartMonitoredProcess();
 				// The first start reports 0, then 1, 2 and so on for each restart.
 				ProcessStarted(_startCount++);
