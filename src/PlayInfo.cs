@@ -1,18 +1,18 @@
 namespace TVPlayer
 {
     /// <summary>
-    /// Carries what the player run needs; only IdShow can change after construction.
+    /// Carries what the player run needs; only WindowId can change after construction.
     /// </summary>
     public class PlayInfo : SystemCommand
 	{
-		public PlayInfo(string path, string args, string url,int idshow)
+		public PlayInfo(string path, string args, string url,int windowId)
 			: base(path, args)
 		{
 			Url = url;
-			IdShow = idshow;
+			WindowId = windowId;
 		}
 		public string Url { get; private set; }
-		public int IdShow { get; set; }
+		public int WindowId { get; set; }
 	}
 
 	/// <summary>

@@ -25,7 +25,7 @@ namespace TVPlayer.Tests
 
         public PlayerRunnerTests()
         {
-            int idshow = _display.Handle.ToInt32();
+            int windowId = _display.Handle.ToInt32();
             // The control left a Windows Forms context here, where nothing would pump the
             // runner's events; they are raised inline instead.
             SynchronizationContext.SetSynchronizationContext(new InlineContext());
@@ -38,7 +38,7 @@ namespace TVPlayer.Tests
             };
             _runner.ProcessCompleted += () => _completed.Set();
             // Built as MainWindow.GetPlayInfo builds it, with Debian's player as the path.
-            _runner.RunProcess(new PlayInfo("mplayer", default_args_play, " \"" + _clip + "\"", idshow));
+            _runner.RunProcess(new PlayInfo("mplayer", default_args_play, " \"" + _clip + "\"", windowId));
         }
 
         /// <summary>
