@@ -362,18 +362,18 @@ namespace TVPlayer
             XmlNode name = xmldoc.CreateElement("Name");
             name.InnerText = _name;
             
-            XmlNode category = xmldoc.CreateElement("URL");
-            category.InnerText = _url;
+            XmlNode url = xmldoc.CreateElement("URL");
+            url.InnerText = _url;
 
-            XmlNode url = xmldoc.CreateElement("Category");
-            url.InnerText = _category;
+            XmlNode category = xmldoc.CreateElement("Category");
+            category.InnerText = _category;
 
             XmlNode index = xmldoc.CreateElement("Index");
             index.InnerText = _index;
             
             node.AppendChild(name);
-            node.AppendChild(url);
             node.AppendChild(category);
+            node.AppendChild(url);
             node.AppendChild(index);
             
             xmldoc.DocumentElement.AppendChild(node);

@@ -629,21 +629,21 @@ namespace TVPlayer
 			XmlDocument xmlDoc = new XmlDocument(); 
             xmlDoc.Load(reg.GetMyAppData() + "userTV.xml"); 
  
-            XmlNode rootNode = xmlDoc.CreateElement("Channel");  
-            XmlNode element1 = xmlDoc.CreateElement("Name"); 
-            element1.InnerText = _name; 
-            XmlNode element2 = xmlDoc.CreateElement("URL"); 
-            element2.InnerText = _url; 
-            XmlNode element3 = xmlDoc.CreateElement("Category"); 
-            element3.InnerText = _category; 
-            XmlNode element4 = xmlDoc.CreateElement("Index"); 
-            element4.InnerText = _indexStation; 
-            rootNode.AppendChild(element1); 
-            rootNode.AppendChild(element3); 
-            rootNode.AppendChild(element2); 
-            rootNode.AppendChild(element4); 
+            XmlNode channel = xmlDoc.CreateElement("Channel");  
+            XmlNode name = xmlDoc.CreateElement("Name"); 
+            name.InnerText = _name; 
+            XmlNode url = xmlDoc.CreateElement("URL"); 
+            url.InnerText = _url; 
+            XmlNode category = xmlDoc.CreateElement("Category"); 
+            category.InnerText = _category; 
+            XmlNode index = xmlDoc.CreateElement("Index"); 
+            index.InnerText = _indexStation; 
+            channel.AppendChild(name); 
+            channel.AppendChild(category); 
+            channel.AppendChild(url); 
+            channel.AppendChild(index); 
   
-            xmlDoc.DocumentElement.AppendChild(rootNode); 
+            xmlDoc.DocumentElement.AppendChild(channel); 
             xmlDoc.Save(reg.GetMyAppData() + "userTV.xml"); 
         } 
 
