@@ -168,14 +168,14 @@ namespace TVPlayer
             listViewStations.SelectedIndex = 0;
         }
 
-        public void ListStations(string p)
+        public void ListStations(string category)
         {
             listViewStations.Items.Clear();
             _indexView.Clear();
             string path = reg.GetMyAppData()+ "stationTV.xml";
-            ListStationFromXml(path,p);
+            ListStationFromXml(path,category);
             path = reg.GetMyAppData()+ "userTV.xml";
-            ListStationFromXml(path, p);
+            ListStationFromXml(path, category);
         }
 
         private void ListStationFromXml(string xmlName, string category)

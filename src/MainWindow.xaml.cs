@@ -101,13 +101,13 @@ namespace TVPlayer
             LoadListTv(comboBoxCategory.SelectedValue.ToString().ToLower());
         }
 
-        private void LoadListTv(string p)
+        private void LoadListTv(string category)
         {
-            switch (p)
+            switch (category)
             {
                 case "all": ListStations("All"); break;
                 case "business": ListStations("Business"); break;
-                case "community sccess": ListStations("Community Access"); break;
+                case "community access": ListStations("Community Access"); break;
                 case "cultural/arts": ListStations("Cultural/Arts"); break;
                 case "documentary": ListStations("Documentary"); break;
                 case "lifestyle": ListStations("LifeStyle"); break;
@@ -135,7 +135,7 @@ namespace TVPlayer
         /// The list shows downloaded stations first and user stations after them. Both passes
         /// append to the same list view and to _indexView.
         /// </summary>
-        public void ListStations(string p)
+        public void ListStations(string category)
         {
             // listViewStations and _indexView are parallel lists: row i in the view has its
             // station index at _indexView[i]. They must always be cleared and filled together.
@@ -419,14 +419,14 @@ namespace TVPlayer
         /// The index is looked up in userTV.xml first, because a station moved to favourites keeps
         /// its index there. Only if it is absent there is stationTV.xml used.
         /// </summary>
-        private void GetStationInfo(string p)
+        private void GetStationInfo(string index)
         {
 
             string _nameStation = string.Empty;
             string _categoryStation = string.Empty;
 
             string _urlStation = string.Empty;
-            selectedIndex = Convert.ToInt32(p);
+            selectedIndex = Convert.ToInt32(index);
 
 			XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(reg.GetMyAppData() + "userTV.xml");

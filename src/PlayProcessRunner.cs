@@ -126,18 +126,18 @@ namespace TVPlayer
 
 		void StartMonitoredProcess()
 		{
-			string p, a;
-			GetCommandFromProcInfo(_procInfo, out p, out a);
+			string path, args;
+			GetCommandFromProcInfo(_procInfo, out path, out args);
 
-			StartMonitoredProcess(p, a);
+			StartMonitoredProcess(path, args);
 		}
 
 		void MonitoredProcessEnded()
 		{
 			// Reads the exit code before Close, which releases the process handle.
-			int r = _process.ExitCode;
-			if (r != 0)
-				ReportProgress("Warning - process exited with non zero ExitCode: " + r);
+			int exitCode = _process.ExitCode;
+			if (exitCode != 0)
+				ReportProgress("Warning - process exited with non zero ExitCode: " + exitCode);
 
 			_process.Close();
 		}
