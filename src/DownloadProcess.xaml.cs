@@ -37,7 +37,7 @@ namespace TVPlayer
 
                 webClient.DownloadFileAsync(new Uri(@"http://stations.example/update/stationTV.xml"), new RegistryTools().GetMyAppData() + "stationTV.xml.part");
             }
-            catch (Exception exp)
+            catch (Exception)
             {
                 MessageBox.Show("Application cannot to connect to the server. Please try again later.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
             }

@@ -47,8 +47,7 @@ namespace TVPlayer
                 try
                 {
                     System.Text.Encoding enc = System.Text.Encoding.GetEncoding("iso-8859-1");
-                    string fileContents = File.ReadAllText(reg.GetMyAppData()+ "lang/" + language + ".xml", enc);
-                    doc.LoadXml(fileContents);
+                    doc.LoadXml(File.ReadAllText(reg.GetMyAppData()+ "lang/" + language + ".xml", enc));
                 }
                 catch (Exception) { }
             }
@@ -172,10 +171,8 @@ namespace TVPlayer
         {
             listViewStations.Items.Clear();
             _indexView.Clear();
-            string path = reg.GetMyAppData()+ "stationTV.xml";
-            ListStationFromXml(path,category);
-            path = reg.GetMyAppData()+ "userTV.xml";
-            ListStationFromXml(path, category);
+            ListStationFromXml(reg.GetMyAppData()+ "stationTV.xml",category);
+            ListStationFromXml(reg.GetMyAppData()+ "userTV.xml", category);
         }
 
         private void ListStationFromXml(string xmlName, string category)
@@ -250,13 +247,11 @@ namespace TVPlayer
                 xmldoc.Load(reg.GetMyAppData()+ "userTV.xml");
                 if (xmldoc.SelectSingleNode("TV/Channel[Index = '"+_indexView[listViewStations.SelectedIndex]+"']") == null)
                 {
-                    string xmlName = reg.GetMyAppData()+"stationTV.xml";
-                    GetOtherInfo(xmlName);
+                    GetOtherInfo(reg.GetMyAppData()+"stationTV.xml");
                 }
                 else
                 {
-                    string xmlName = reg.GetMyAppData()+ "userTV.xml";
-                GetOtherInfo(xmlName);
+                    GetOtherInfo(reg.GetMyAppData()+ "userTV.xml");
                 }
             }
         }
@@ -273,8 +268,7 @@ namespace TVPlayer
                     XPathNodeIterator it = nav.Select("//Channel[Index='"+_indexView[listViewStations.SelectedIndex]+"']/*");
                     while (it.MoveNext())
                     {
-                        string temp=it.Current.Name;
-                        switch (temp)
+                        switch (it.Current.Name)
                         {
                             case "URL":
                                 this.textBoxURL.Text = it.Current.Value;

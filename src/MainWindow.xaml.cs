@@ -198,8 +198,7 @@ namespace TVPlayer
                 try
                 {
                     Encoding enc = System.Text.Encoding.GetEncoding("iso-8859-1");
-                    string xml1 = File.ReadAllText(reg.GetMyAppData() + "lang/" + language + ".xml", enc);
-                    xmlDoc.LoadXml(xml1);
+                    xmlDoc.LoadXml(File.ReadAllText(reg.GetMyAppData() + "lang/" + language + ".xml", enc));
                 }
                 catch (Exception) { };
             }
@@ -347,7 +346,6 @@ namespace TVPlayer
                 {
                     labelStatus.Content = status[2];
                     btnPlay.Source = new PngBitmapDecoder(new Uri(@"pack://application:,,,/PlayBOX - TV Player;component/Images/start.png"), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default).Frames[0];
-                    _playRunner = null;
                     _playRunner = new PlayerRunner();
                 }
             }
